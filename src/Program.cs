@@ -91,7 +91,7 @@ namespace GenerateAUPostAnalysisReport
                             // current culture, so the first of the month depends on the machine's
                             // date settings.
                             _dtFrom = Convert.ToDateTime(Convert.ToDateTime(_from).Year + "-" + Convert.ToDateTime(_from).Month + "-01 00:00:00");
-                            _dtTo = Convert.ToDateTime(_dtFrom.AddMonths(1).AddDays(-1));
+                            _dtTo = Convert.ToDateTime(_dtFrom.AddMonths(1));
 
                             p[0] = new ReportParameter("Search", "AU Post Shipments Monthly Report");
                             p[1] = new ReportParameter("ToFrom", "From: " + _dtFrom.ToString("MMMM yyyy"));
@@ -99,7 +99,7 @@ namespace GenerateAUPostAnalysisReport
                             break;
                         case "YEAR":
                             _dtFrom = Convert.ToDateTime(Convert.ToDateTime(_from).Year + "-01-01 00:00:00");
-                            _dtTo = Convert.ToDateTime(_dtFrom.AddYears(1).AddDays(-1));
+                            _dtTo = Convert.ToDateTime(_dtFrom.AddYears(1));
 
                             p[0] = new ReportParameter("Search", "AU Post Shipments Yearly Report");
                             p[1] = new ReportParameter("ToFrom", "From: " + _dtFrom.ToString("yyyy"));
@@ -132,23 +132,25 @@ namespace GenerateAUPostAnalysisReport
                             break;
                         case "MONTH":
                             _dtFrom = Convert.ToDateTime(Convert.ToDateTime(_from).Year.ToString("0000") + "-" + Convert.ToDateTime(_from).Month.ToString("00") + "-01 00:00:00");
-                            // The end month is pushed to its last day, so with a range, MONTH
-                            // 2024-01 to 2024-03 runs from 2024-01-01 to 2024-03-31 00:00.
+                            // The end month is pushed to its last day, and the window to the
+                            // midnight after it, so with a range, MONTH 2024-01 to 2024-03 runs
+                            // from 2024-01-01 up to 2024-04-01 00:00.
                             _dtTo = Convert.ToDateTime(Convert.ToDateTime(_to).Year.ToString("0000") + "-" + Convert.ToDateTime(_to).Month + "-01 00:00:00").AddMonths(1).AddDays(-1);
 
                             p[0] = new ReportParameter("Search", "AU Post Shipments Monthly Report");
                             p[1] = new ReportParameter("ToFrom", "From: " + _dtFrom.ToString("MMMM yyyy") + "    To: " + _dtTo.ToString("MMMM yyyy"));
                             p[2] = new ReportParameter("TotalText", "Month Total");
+                            _dtTo = _dtTo.AddDays(1);
                             break;
                         case "YEAR":
                             _dtFrom = Convert.ToDateTime(Convert.ToDateTime(_from).Year + "-01-01 00:00:00");
-                            // Year ranges end on 31 December at 00:00, and the exclusive bound in
-                            // the query then drops that day.
+                            // Year ranges end on 31 December, and the window at the midnight after it.
                             _dtTo = Convert.ToDateTime(Convert.ToDateTime(Convert.ToDateTime(_to).Year + "-12-31 00:00:00"));
 
                             p[0] = new ReportParameter("Search", "AU Post Shipments Yearly Report");
                             p[1] = new ReportParameter("ToFrom", "From: " + _dtFrom.ToString("yyyy") + "    To: " + _dtTo.ToString("yyyy"));
                             p[2] = new ReportParameter("TotalText", "Year Total");
+                            _dtTo = _dtTo.AddDays(1);
                             break;
                         default:
                             return;
@@ -160,9 +162,7 @@ namespace GenerateAUPostAnalysisReport
                     using (IXM_OperationEntities _iXM_Operation = new IXM_OperationEntities())
                     {
                         // The upper bound is exclusive, so a range ending at midnight leaves out
-                        // that whole day. MONTH and YEAR with no end date set _dtTo to the last
-                        // day at 00:00, so that last day is dropped: for March 2024 the window is
-                        // 2024-03-01 to 2024-03-31 00:00, missing 31 March.
+                        // that whole day.
                         List<string> _hawbList = _iXM_Operation.OP_HAWB_TRANS.Where(a => a.CHECKPOINT_CODE == "MEO" &&
                                                                                             (a.XR2_AGENT_CODE == "AUPOST" ||
                                                                                             a.XR2_AGENT_CODE == "AMS" ||
@@ -221,10 +221,7 @@ namespace GenerateAUPostAnalysisReport
                                 if (bytes != null)
                                 {
                                     string _pdfFile = string.Empty;
-                                    // The file name uses a 12-hour clock ("hh") with no AM/PM, so
-                                    // runs twelve hours apart in the same second would write to
-                                    // the same name, and FileMode.Create overwrites it.
-                                    _pdfFile = Path.Combine(@"D:\API\Common\AUPostAnalysisReport\Reports", DateTime.Now.ToString("yyyy-MM-dd hhmmss") + ".pdf");
+                                    _pdfFile = Path.Combine(@"D:\API\Common\AUPostAnalysisReport\Reports", DateTime.Now.ToString("yyyy-MM-dd HHmmss") + ".pdf");
 
                                     using (FileStream _fs = new FileStream(_pdfFile, FileMode.Create))
                                     {
