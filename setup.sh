@@ -7,7 +7,7 @@ if ! command -v mono >/dev/null || ! command -v pg_ctlcluster >/dev/null; then
     apt-get update -q
     DEBIAN_FRONTEND=noninteractive apt-get install -y -q mono-complete postgresql
 fi
-pg_ctlcluster 15 main start 2>/dev/null || pg_ctlcluster 15 main status >/dev/null
+pg_ctlcluster 15 main start >/dev/null 2>&1 || pg_ctlcluster 15 main status >/dev/null
 su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'aupost'\""
 su postgres -c "psql -q -v ON_ERROR_STOP=1" < src/schema.sql
 if ! pgrep -f stubs/email_service.py >/dev/null; then

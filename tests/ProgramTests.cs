@@ -71,56 +71,29 @@ namespace GenerateAUPostAnalysisReport.Tests
             Assert.DoesNotContain("OUT1", pdf);
         }
 
-        [Fact]
-        public void J2_Week_of_a_date_ends_before_that_date()
-        {
-            Ship("IN1", "2003-03-03 00:00");
-            Ship("IN2", "2003-03-09 23:59");
-            Ship("OUT1", "2003-03-02 23:59");
-            Ship("OUT2", "2003-03-10 00:00");
-
-            var (pdf, email) = Run("WEEK", "2003-03-10");
-
-            Assert.Contains("Subject: AU Post Shipments Weekly Report", email);
-            Assert.Contains("(From: 2003-03-03)", pdf);
-            Assert.Contains("| IN1 |", pdf);
-            Assert.Contains("| IN2 |", pdf);
-            Assert.DoesNotContain("OUT", pdf);
-        }
-
-        [Fact]
-        public void J3_Month_range_runs_from_the_first_to_the_last_month_whole()
-        {
-            Ship("IN1", "2004-01-01 00:00");
-            Ship("IN2", "2004-03-31 10:00");
-            Ship("OUT1", "2003-12-31 23:59");
-            Ship("OUT2", "2004-04-01 00:00");
-
-            var (pdf, email) = Run("MONTH", "2004-01-15", "2004-03-01");
-
-            Assert.Contains("Subject: AU Post Shipments Monthly Report", email);
-            Assert.Contains("(From: January 2004    To: March 2004)", pdf);
-            Assert.Contains("| IN1 |", pdf);
-            Assert.Contains("| IN2 |", pdf);
-            Assert.DoesNotContain("OUT", pdf);
-        }
-
         [Theory]
-        [InlineData("MONTH 2024-03-15", "2024-03-01 00:00", "2024-03-31 10:00", "2024-04-01 00:00")]
-        [InlineData("YEAR 2024-06-01", "2024-01-01 00:00", "2024-12-31 10:00", "2025-01-01 00:00")]
-        [InlineData("YEAR 2023-01-01 2024-01-01", "2023-01-01 00:00", "2024-12-31 10:00", "2025-01-01 00:00")]
-        [InlineData("DAY 2005-05-01 2005-05-03", "2005-05-01 00:00", "2005-05-02 23:59", "2005-05-03 00:00")]
-        public void Periods_hold_their_first_and_last_day_and_not_the_day_after(string args, string first, string last, string after)
+        [InlineData("WEEK 2003-03-10", "Weekly", "From: 2003-03-03", "2003-03-03 00:00", "2003-03-09 23:59", "2003-03-10 00:00")]
+        [InlineData("MONTH 2004-01-15 2004-03-01", "Monthly", "From: January 2004    To: March 2004", "2004-01-01 00:00", "2004-03-31 10:00", "2004-04-01 00:00")]
+        [InlineData("MONTH 2024-03-15", "Monthly", "From: March 2024", "2024-03-01 00:00", "2024-03-31 10:00", "2024-04-01 00:00")]
+        [InlineData("YEAR 2024-06-01", "Yearly", "From: 2024", "2024-01-01 00:00", "2024-12-31 10:00", "2025-01-01 00:00")]
+        [InlineData("YEAR 2023-01-01 2024-01-01", "Yearly", "From: 2023    To: 2024", "2023-01-01 00:00", "2024-12-31 10:00", "2025-01-01 00:00")]
+        [InlineData("DAY 2005-05-01 2005-05-03", "Daily", "From: 2005-05-01    To: 2005-05-03", "2005-05-01 00:00", "2005-05-02 23:59", "2005-05-03 00:00")]
+        public void J2_J3_A_date_or_a_range_reports_its_first_and_last_day_and_not_the_day_after(
+            string args, string period, string toFrom, string first, string last, string after)
         {
             Ship("FIRST", first);
             Ship("LAST", last);
             Ship("AFTER", after);
+            Ship("BEFORE", DateTime.Parse(first).AddMinutes(-1).ToString("yyyy-MM-dd HH:mm"));
 
-            string pdf = Run(args.Split(' ')).Pdf;
+            var (pdf, email) = Run(args.Split(' '));
 
+            Assert.Contains("Subject: AU Post Shipments " + period + " Report", email);
+            Assert.Contains("(" + toFrom + ")", pdf);
             Assert.Contains("| FIRST |", pdf);
             Assert.Contains("| LAST |", pdf);
             Assert.DoesNotContain("AFTER", pdf);
+            Assert.DoesNotContain("BEFORE", pdf);
         }
 
         [Fact]
