@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Reflection;
 using System.Linq;
 
@@ -231,8 +232,8 @@ namespace GenerateAUPostAnalysisReport
 
                                     Credentials _credentials = new Credentials
                                     {
-                                        UserName = "report.sender",
-                                        Password = "<password>",
+                                        UserName = ConfigurationManager.AppSettings["EmailUserName"],
+                                        Password = ConfigurationManager.AppSettings["EmailPassword"],
                                         Culture = string.Empty
                                     };
 
@@ -278,12 +279,14 @@ namespace GenerateAUPostAnalysisReport
 
                                     UEmailServiceClient _uEmailServiceClient = new UEmailServiceClient();
                                     _uEmailServiceClient.SendEmailNotification(_eMailParameters);
+                                    _uEmailServiceClient.Close();
                                 }
 
                             }
                             catch (Exception ex)
                             {
                                 Console.WriteLine(ex.Message);
+                                Environment.ExitCode = 1;
                             }
                         }
                     }
@@ -292,6 +295,7 @@ namespace GenerateAUPostAnalysisReport
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                Environment.ExitCode = 1;
             }
         }
         /// <summary>
