@@ -67,7 +67,7 @@ namespace GenerateAUPostAnalysisReport
                     {
                         case "DAY":
                             _dtFrom = Convert.ToDateTime(_from);
-                            _dtTo = Convert.ToDateTime(_dtFrom.AddDays(1));
+                            _dtTo = _dtFrom.AddDays(1);
 
                             p[0] = new ReportParameter("Search", "AU Post Shipments Daily Report");
                             p[1] = new ReportParameter("ToFrom", "From: " + _dtFrom.ToString("yyyy-MM-dd"));
@@ -92,7 +92,7 @@ namespace GenerateAUPostAnalysisReport
                             // current culture, so the first of the month depends on the machine's
                             // date settings.
                             _dtFrom = Convert.ToDateTime(Convert.ToDateTime(_from).Year + "-" + Convert.ToDateTime(_from).Month + "-01 00:00:00");
-                            _dtTo = Convert.ToDateTime(_dtFrom.AddMonths(1));
+                            _dtTo = _dtFrom.AddMonths(1);
 
                             p[0] = new ReportParameter("Search", "AU Post Shipments Monthly Report");
                             p[1] = new ReportParameter("ToFrom", "From: " + _dtFrom.ToString("MMMM yyyy"));
@@ -100,7 +100,7 @@ namespace GenerateAUPostAnalysisReport
                             break;
                         case "YEAR":
                             _dtFrom = Convert.ToDateTime(Convert.ToDateTime(_from).Year + "-01-01 00:00:00");
-                            _dtTo = Convert.ToDateTime(_dtFrom.AddYears(1));
+                            _dtTo = _dtFrom.AddYears(1);
 
                             p[0] = new ReportParameter("Search", "AU Post Shipments Yearly Report");
                             p[1] = new ReportParameter("ToFrom", "From: " + _dtFrom.ToString("yyyy"));
@@ -146,7 +146,7 @@ namespace GenerateAUPostAnalysisReport
                         case "YEAR":
                             _dtFrom = Convert.ToDateTime(Convert.ToDateTime(_from).Year + "-01-01 00:00:00");
                             // Year ranges end on 31 December, and the window at the midnight after it.
-                            _dtTo = Convert.ToDateTime(Convert.ToDateTime(Convert.ToDateTime(_to).Year + "-12-31 00:00:00"));
+                            _dtTo = Convert.ToDateTime(Convert.ToDateTime(_to).Year + "-12-31 00:00:00");
 
                             p[0] = new ReportParameter("Search", "AU Post Shipments Yearly Report");
                             p[1] = new ReportParameter("ToFrom", "From: " + _dtFrom.ToString("yyyy") + "    To: " + _dtTo.ToString("yyyy"));
@@ -189,7 +189,7 @@ namespace GenerateAUPostAnalysisReport
                             DataSet _ds = new DataSet();
                             // The anonymous type's five properties become the table's columns. The
                             // report's dataset dsShipmentAUPost must expect exactly these names.
-                            _ds.Tables.Add(ToDataTable(_list.ToList()));
+                            _ds.Tables.Add(ToDataTable(_list));
 
                             string _reportPath = GetParameterValue("ReportPath");
                             string _labelImagesPath = GetParameterValue("LabelImagesPath");
@@ -221,8 +221,7 @@ namespace GenerateAUPostAnalysisReport
 
                                 if (bytes != null)
                                 {
-                                    string _pdfFile = string.Empty;
-                                    _pdfFile = Path.Combine(@"D:\API\Common\AUPostAnalysisReport\Reports", DateTime.Now.ToString("yyyy-MM-dd HHmmss") + ".pdf");
+                                    string _pdfFile = Path.Combine(@"D:\API\Common\AUPostAnalysisReport\Reports", DateTime.Now.ToString("yyyy-MM-dd HHmmss") + ".pdf");
 
                                     using (FileStream _fs = new FileStream(_pdfFile, FileMode.Create))
                                     {
@@ -270,7 +269,7 @@ namespace GenerateAUPostAnalysisReport
                                         ,
                                         BCC = new string[] { "report.bcc@mail.example" }
                                         ,
-                                        Subject = p[0].Values[0].ToString()
+                                        Subject = p[0].Values[0]
                                         ,
                                         Contents = "Dear Mr.Doe,<br /><br />Please find attached AUPost Report.<br /><br />Best Regards,<br />System Administrator"
                                         ,
@@ -313,7 +312,7 @@ namespace GenerateAUPostAnalysisReport
             {
                 if (oProps == null)
                 {
-                    oProps = ((Type)rec.GetType()).GetProperties();
+                    oProps = rec.GetType().GetProperties();
                     foreach (PropertyInfo pi in oProps)
                     {
                         Type colType = pi.PropertyType;
