@@ -57,7 +57,7 @@ namespace GenerateAUPostAnalysisReport.Tests
         }
 
         [Fact]
-        public void J1_Day_alone_reports_yesterday()
+        public void Day_alone_reports_yesterday()
         {
             DateTime yesterday = DateTime.Today.AddDays(-1);
             Ship("IN1", yesterday.ToString("yyyy-MM-dd 10:00"));
@@ -78,7 +78,7 @@ namespace GenerateAUPostAnalysisReport.Tests
         [InlineData("YEAR 2024-06-01", "Yearly", "From: 2024", "2024-01-01 00:00", "2024-12-31 10:00", "2025-01-01 00:00")]
         [InlineData("YEAR 2023-01-01 2024-01-01", "Yearly", "From: 2023    To: 2024", "2023-01-01 00:00", "2024-12-31 10:00", "2025-01-01 00:00")]
         [InlineData("DAY 2005-05-01 2005-05-03", "Daily", "From: 2005-05-01    To: 2005-05-03", "2005-05-01 00:00", "2005-05-02 23:59", "2005-05-03 00:00")]
-        public void J2_J3_A_date_or_a_range_reports_its_first_and_last_day_and_not_the_day_after(
+        public void A_date_or_a_range_reports_its_first_and_last_day_and_not_the_day_after(
             string args, string period, string toFrom, string first, string last, string after)
         {
             Ship("FIRST", first);
