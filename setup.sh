@@ -7,7 +7,10 @@ if ! command -v mono >/dev/null || ! command -v pg_ctlcluster >/dev/null; then
     apt-get update -q
     DEBIAN_FRONTEND=noninteractive apt-get install -y -q mono-complete postgresql
 fi
-pg_ctlcluster 15 main start >/dev/null 2>&1 || pg_ctlcluster 15 main status >/dev/null
+if ! pg_isready -q; then
+    rm -f /var/run/postgresql/.s.PGSQL.5432.lock  # left by a server that was killed
+    pg_ctlcluster 15 main start
+fi
 su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'aupost'\""
 su postgres -c "psql -q -v ON_ERROR_STOP=1" < src/schema.sql
 if ! pgrep -f stubs/email_service.py >/dev/null; then
